@@ -1,0 +1,35 @@
+using System.Management;
+using System.Net.NetworkInformation;
+
+namespace SolneRen
+{
+  public enum BrandName
+  {
+    ALRIRIO,
+    GATEWAY,
+    TELMETIX,
+    PELRAVO
+  }
+
+  public enum ItemField
+  {
+    TYPE,
+    VERSION,
+    DOWNLOAD_PATH,
+    FILE_SIZE,
+    REBOOT,
+    CLASS,
+    DISPLAY_NAME,
+    INSTALL_COMMAND,
+
+    TMP,
+    DESCRIPTION,
+    CURRENT_USER,
+    LOCAL_PATH,
+    STATUS,
+    GUID,
+    ACTION,
+    PRIORITY,
+    SNRANGE
+  }
+}

@@ -7,7 +7,7 @@ namespace SolneRen
   {
     ALRIRIO,
     GATEWAY,
-    TELMETIX,
+    CALMELIXBELL,
     PELRAVO
   }
 

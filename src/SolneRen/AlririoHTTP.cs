@@ -5,8 +5,6 @@ using System.IO.Compression;
 using Microsoft.Win32;
 using System.Text;
 
-using AC_DBLib;
-
 namespace SolneRen
 {
     /// <summary>

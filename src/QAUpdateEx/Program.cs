@@ -61,7 +61,7 @@ namespace QAUpdateEx
 
             // the fixpack folder: MainWindow deletes it, and clears its key, on failure
             string szFixBpath = Path.Combine(g_szWorkingFolderName, ServerModel);
-            string szZipDstB = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), szFixBpath);
+            string szZipDstB = Path.Combine(WorkingFolder, ServerModel);
             WritePrivateProfileString(ServerModel,
                                       iSilentType == (int)SilentUpdateType.UserDownload ? "UserDownloadFixB" : "SilentDownloadFixB",
                                       szZipDstB,

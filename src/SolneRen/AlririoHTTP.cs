@@ -381,12 +381,11 @@ namespace SolneRen
                 _szErrMsg = "Fail to connect to server.";
                 return -1;
             }
-            // Get the request stream.
-            Stream dataStream = hWReq.GetRequestStream();
-            // Write the data to the request stream.
-            dataStream.Write(_data, 0, _data.Length);
-            // Close the Stream object.
-            dataStream.Close();
+            // Get the request stream, write the data to it and close it.
+            using (Stream dataStream = hWReq.GetRequestStream())
+            {
+                dataStream.Write(_data, 0, _data.Length);
+            }
             // Get the response.
             try
             {
@@ -541,6 +540,8 @@ namespace SolneRen
 						// When SA-Plus has updated file, the response would be blank. (Return 1.)
 						if (dataLen == 0)
 						{
+							HttpWResponse.Close();
+							HttpWResponse = null;
 							return szRet;
 						}
 						
@@ -573,6 +574,8 @@ namespace SolneRen
                             }
                             catch (Exception ex)
                             {
+                                HttpWResponse.Close();
+                                HttpWResponse = null;
                                 _szErrMsg = ex.Message.ToString() + "\r\n";
                                 return szRet;
                             }
@@ -589,6 +592,8 @@ namespace SolneRen
                         string fileContent = string.Empty;
                         if (!File.Exists(szFile))
                         {
+                            HttpWResponse.Close();
+                            HttpWResponse = null;
                             szRet = string.Empty;
                             return szRet;
                         }

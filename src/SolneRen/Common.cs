@@ -9,6 +9,7 @@ using System.Net;
 using System.Management;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 using SolneRen;
@@ -65,7 +66,7 @@ namespace SolneRen
             }
             else
             {
-                return dBytes.ToString("#0.00") + " Bytes";
+                return _lBytes.ToString("#0.00") + " Bytes";
             }
         }
 
@@ -96,20 +97,20 @@ namespace SolneRen
         ******************************************************************************/
         public static string ConvertBytes(ulong _lBytes)
         {
-            ulong uBytes = 0;
+            double uBytes = 0;
             if (_lBytes >= 1073741824) // 1GB
             {
-                uBytes = _lBytes / 1024 / 1024 / 1024;
+                uBytes = (double)_lBytes / 1024 / 1024 / 1024;
                 return uBytes.ToString("#0.00") + " GB";
             }
             else if (_lBytes >= 1048576) // 1MB
             {
-                uBytes = _lBytes / 1024 / 1024;
+                uBytes = (double)_lBytes / 1024 / 1024;
                 return uBytes.ToString("#0.00") + " MB";
             }
             else if (_lBytes >= 1024) // 1KB
             {
-                uBytes = _lBytes / 1024;
+                uBytes = (double)_lBytes / 1024;
                 return uBytes.ToString("#0.00") + " KB";
             }
             else
@@ -139,7 +140,7 @@ namespace SolneRen
             }
             else
             {
-                return string.Format("{0} ( {1:N0} bytes)", dBytes.ToString("#0.00") + " Bytes", _lBytes);
+                return string.Format("{0} ( {1:N0} bytes)", _lBytes.ToString("#0.00") + " Bytes", _lBytes);
             }
         }
 
@@ -435,11 +436,13 @@ namespace SolneRen
                 // Get credentials of current user
                 req.Credentials = CredentialCache.DefaultCredentials;
                 req.Timeout = 6000;
-                WebResponse resp = req.GetResponse();
-                if (((HttpWebResponse)resp).StatusDescription == "OK")
-                    return true;
-                else
-                    return false;
+                using (WebResponse resp = req.GetResponse())
+                {
+                    if (((HttpWebResponse)resp).StatusDescription == "OK")
+                        return true;
+                    else
+                        return false;
+                }
             }
             catch (Exception)
             {
@@ -790,13 +793,17 @@ namespace SolneRen
                 {
                     strRet = rkey_aa.GetValue("DisplayVersion") as string;
                 }
+                if (rkey_a != null)
+                    rkey_a.Close();
+                if (rkey_aa != null)
+                    rkey_aa.Close();
             }
             catch (Exception)
             {
                 strRet = string.Empty;
             }
 
-            return strRet.Trim();
+            return strRet == null ? string.Empty : strRet.Trim();
 
         }
 
@@ -846,7 +853,9 @@ namespace SolneRen
             }
             else
             {
-                iPos = sFullCmd.LastIndexOf(".");
+                // the dot of the file's extension: the first one whose word ends the command or meets a space
+                Match oExtDot = Regex.Match(sFullCmd, "\\.\\w+\"?( |$)");
+                iPos = oExtDot.Success ? oExtDot.Index : 0;
                 sFront = sFullCmd.Substring(0, iPos);
                 sBack = sFullCmd.Substring(iPos);
             }
@@ -908,6 +917,7 @@ namespace SolneRen
                 {
                     dWebTime = 9999;    // set web time very big
                 }
+                resp.Close();
             }
             catch (Exception)
             {
@@ -945,29 +955,16 @@ namespace SolneRen
             Int64 i1 = 0;
             Int64 i2 = 0;
 
-            if (b1.Length != b2.Length)
+            if (b1.Length != b2.Length || b1.Length > 4)
             {
                 return false;
             }
 
-            switch (b1.Length)
+            // compare section by section: the first section that differs decides
+            for (int i = 0; i < b1.Length && i1 == i2; i++)
             {
-                case 4:
-                    i1 = Convert.ToInt64(b1[0]) * 1000 * 1000 * 1000 + Convert.ToInt64(b1[1]) * 100 * 100 * 100 + Convert.ToInt64(b1[2]) * 10 * 10 + Convert.ToInt64(b1[3]);
-                    i2 = Convert.ToInt64(b2[0]) * 1000 * 1000 * 1000 + Convert.ToInt64(b2[1]) * 100 * 100 * 100 + Convert.ToInt64(b2[2]) * 10 * 10 + Convert.ToInt64(b2[3]);
-                    break;
-                case 3:
-                    i1 = Convert.ToInt64(b1[0]) * 100 * 100 * 100 + Convert.ToInt64(b1[1]) * 10 * 10 + Convert.ToInt64(b1[2]);
-                    i2 = Convert.ToInt64(b2[0]) * 100 * 100 * 100 + Convert.ToInt64(b2[1]) * 10 * 10 + Convert.ToInt64(b2[2]);
-                    break;
-                case 2:
-                    i1 = Convert.ToInt64(b1[0]) * 10 * 10 + Convert.ToInt64(b1[1]);
-                    i2 = Convert.ToInt64(b2[0]) * 10 * 10 + Convert.ToInt64(b2[1]);
-                    break;
-                case 1:
-                    i1 = Convert.ToInt64(b1[0]);
-                    i2 = Convert.ToInt64(b2[0]);
-                    break;
+                i1 = Convert.ToInt64(b1[i]);
+                i2 = Convert.ToInt64(b2[i]);
             }
 
             if (i1 > i2)

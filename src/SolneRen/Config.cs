@@ -438,7 +438,7 @@ namespace SolneRen
                 //get Install Directory
                 try
                 {
-                    object o_dir = Registry.LocalMachine.OpenSubKey(REG_ALU).GetValue(KEY_BASEPATH);
+                    object o_dir = Registry.GetValue("HKEY_LOCAL_MACHINE\\" + REG_ALU, KEY_BASEPATH, null);
                     if (o_dir != null)
                         this.sInstalledDir = o_dir.ToString();
                     else
@@ -626,13 +626,13 @@ namespace SolneRen
                 //get Install Directory
                 try
                 {
-                    object o_dir = Registry.LocalMachine.OpenSubKey(REG_ALU).GetValue(KEY_BASEPATH);
+                    object o_dir = Registry.GetValue("HKEY_LOCAL_MACHINE\\" + REG_ALU, KEY_BASEPATH, null);
                     if (o_dir != null)
                         this.sInstalledDir = o_dir.ToString();
                     else
                         this.sInstalledDir = Path.Combine(Environment.CurrentDirectory, ACERALU);
 
-                    object o_LocalVer = Registry.LocalMachine.OpenSubKey(REG_ALU).GetValue("LocalVersion");
+                    object o_LocalVer = Registry.GetValue("HKEY_LOCAL_MACHINE\\" + REG_ALU, "LocalVersion", null);
                     if (o_LocalVer != null && o_LocalVer.ToString() == "1")
                         this.bLocalXmlVersion = true;
 
@@ -969,6 +969,8 @@ namespace SolneRen
             FileStream fsHiddenFile = new FileStream(this.sHiddenFile, FileMode.Open, FileAccess.Read);
             StreamReader srHiddenStream = new StreamReader(fsHiddenFile);
             string szText = srHiddenStream.ReadToEnd();
+            srHiddenStream.Close();
+            fsHiddenFile.Close();
             XmlDocument xdcHidden = new XmlDocument();
             xdcHidden.LoadXml(szText);
             XmlElement xmlRoot = xdcHidden.DocumentElement;
@@ -1031,7 +1033,7 @@ namespace SolneRen
                                 strTmpVersion = Common.FormatVersion(strTmpVersion);
                             }
 
-                            if (strTmpVersion != String.Empty)
+                            if (strTmpVersion != String.Empty && !slUninstallGuid.ContainsKey(skeyName.ToUpper(Common.stCultureInfo_enUS)))
                             {
                                 slUninstallGuid.Add(skeyName.ToUpper(Common.stCultureInfo_enUS), strTmpVersion);// _save the key & value(x86 & x64)
                             }
@@ -1215,6 +1217,8 @@ namespace SolneRen
             FileStream fsHistoryFile = new FileStream(this.sHistoryFile, FileMode.Open, FileAccess.Read);
             StreamReader srHistoryStream = new StreamReader(fsHistoryFile);
             string szText = srHistoryStream.ReadToEnd();
+            srHistoryStream.Close();
+            fsHistoryFile.Close();
             XmlDocument xdcHistory = new XmlDocument();
             xdcHistory.LoadXml(szText);
             XmlElement xmlRoot = xdcHistory.DocumentElement;
@@ -1382,7 +1386,7 @@ namespace SolneRen
             string rtn = "XXX";
             try
             {
-                FileStream fsRead = new FileStream(ALUDATA_FILE, FileMode.Open, FileAccess.Read);
+                FileStream fsRead = new FileStream(this.sDataFile, FileMode.Open, FileAccess.Read);
                 StreamReader srDeserial = new StreamReader(fsRead);
                 string szXmlContent = srDeserial.ReadToEnd();
                 srDeserial.Close();
@@ -1405,9 +1409,9 @@ namespace SolneRen
                     this.sOS = Environment.OSVersion.Version.Major.ToString()+ "."+Environment.OSVersion.Version.Minor.ToString();
                     foreach (XmlNode child in node.ChildNodes)
                     {
-                        if ( child.Attributes["MajorMinor"].Value!= null && child.Attributes["MajorMinor"].Value != sOS 
-                            || child.Attributes["Type"].Value != null && child.Attributes["Type"].Value != strType
-                            || child.Attributes["SKU"].Value != null && child.Attributes["SKU"].Value != this .sOSSku)
+                        if ( child.Attributes["MajorMinor"]!= null && child.Attributes["MajorMinor"].Value != sOS 
+                            || child.Attributes["Type"] != null && child.Attributes["Type"].Value != strType
+                            || child.Attributes["SKU"] != null && child.Attributes["SKU"].Value != this .sOSSku)
                             continue;
                         rtn = child.InnerText;
 
@@ -1421,8 +1425,8 @@ namespace SolneRen
                     this.sOS = BuildXpOSStr();
                     foreach (XmlNode child in node.ChildNodes)
                     {
-                        if (child.Attributes["Type"].Value != null && child.Attributes["Type"].Value != strType
-                            ||child.Attributes["OS"].Value != null && child.Attributes["OS"].Value != sOS)
+                        if (child.Attributes["Type"] != null && child.Attributes["Type"].Value != strType
+                            ||child.Attributes["OS"] != null && child.Attributes["OS"].Value != sOS)
                             continue;
                         rtn = child.InnerText;
 
@@ -1630,13 +1634,13 @@ namespace SolneRen
             if (rksALURoot != null)
             {
 
-                if ((Registry.CurrentUser.OpenSubKey(REG_ALU).GetValue(KEY_CURRENTSTATUS))!=null)
+                if ((rksALURoot.GetValue(KEY_CURRENTSTATUS))!=null)
                 {
 
-                    this._CurrentStatus = (Registry.CurrentUser.OpenSubKey(REG_ALU).GetValue(KEY_CURRENTSTATUS)).ToString();
-                    if ((Registry.CurrentUser.OpenSubKey(REG_ALU).GetValue(KEY_PRESTATUS)) != null)
+                    this._CurrentStatus = (rksALURoot.GetValue(KEY_CURRENTSTATUS)).ToString();
+                    if ((rksALURoot.GetValue(KEY_PRESTATUS)) != null)
                     {
-                        this._PreStatus=  (Registry.CurrentUser.OpenSubKey(REG_ALU).GetValue(KEY_PRESTATUS)).ToString();
+                        this._PreStatus=  (rksALURoot.GetValue(KEY_PRESTATUS)).ToString();
                     }
                     else
                     {
@@ -1647,9 +1651,11 @@ namespace SolneRen
                 {
                     RegistryKey rksALU = Registry.CurrentUser.CreateSubKey(this.REG_ALU);
                     rksALU.SetValue(KEY_PRESTATUS, "0");
+                    rksALU.Close();
                     this._CurrentStatus = "0";
                     this._PreStatus = "0";
                 }
+                rksALURoot.Close();
             }
 
 
@@ -1663,8 +1669,10 @@ namespace SolneRen
 
         public void SetStatus(string sStatus)
         {
-            Registry.CurrentUser.CreateSubKey(this.REG_ALU).SetValue(KEY_PRESTATUS, this._CurrentStatus);
-            Registry.CurrentUser.CreateSubKey(this.REG_ALU).SetValue(KEY_CURRENTSTATUS, sStatus);
+            RegistryKey rksALU = Registry.CurrentUser.CreateSubKey(this.REG_ALU);
+            rksALU.SetValue(KEY_PRESTATUS, this._CurrentStatus);
+            rksALU.SetValue(KEY_CURRENTSTATUS, sStatus);
+            rksALU.Close();
             this._PreStatus = this._CurrentStatus;
             this._CurrentStatus = sStatus;
             
@@ -1673,8 +1681,10 @@ namespace SolneRen
 
         public void SetStatus(string sStatus, string sPreStatus)
         {
-            Registry.CurrentUser.CreateSubKey(this.REG_ALU).SetValue(KEY_PRESTATUS, sPreStatus);
-            Registry.CurrentUser.CreateSubKey(this.REG_ALU).SetValue(KEY_CURRENTSTATUS, sStatus);
+            RegistryKey rksALU = Registry.CurrentUser.CreateSubKey(this.REG_ALU);
+            rksALU.SetValue(KEY_PRESTATUS, sPreStatus);
+            rksALU.SetValue(KEY_CURRENTSTATUS, sStatus);
+            rksALU.Close();
             this._PreStatus = sPreStatus;
             this._CurrentStatus = sStatus;
         }

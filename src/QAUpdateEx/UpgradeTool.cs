@@ -101,12 +101,13 @@ namespace QAUpdateEx
                 }
                 else
                 {
+                    oKey.Close();
                     // From OEM information
                     oKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\Metadata");
                     brand = oKey.GetValue("Brand");
+                    oKey.Close();
                     if ((brand != null) && (brand is string))
                     {
-                        oKey.Close();
                         szBrandName = (string)brand;
                     }
                 }
@@ -121,8 +122,9 @@ namespace QAUpdateEx
                 //From WMI Information
                 try
                 {
-                    ManagementObjectSearcher myCompSearcher = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                    foreach (ManagementObject myUserObject in myCompSearcher.Get())
+                    using (ManagementObjectSearcher myCompSearcher = new ManagementObjectSearcher("select * from Win32_ComputerSystem"))
+                    using (ManagementObjectCollection myCompObjects = myCompSearcher.Get())
+                    foreach (ManagementObject myUserObject in myCompObjects)
                     {
                         try
                         {
@@ -366,6 +368,7 @@ namespace QAUpdateEx
 
         private void Complete()
         {
+            LiveUpdate.prograssInfoEvent -= new DownloadInfoEventHandler(OnPrograssInfoEventRaised);
             if (this.g_Thrd != null)
             {
                 this.g_Thrd.Abort();
@@ -510,7 +513,7 @@ namespace QAUpdateEx
                         {
                             if (oN.Name.Equals("Node", StringComparison.OrdinalIgnoreCase)
                                 && oN.Attributes["Name"].Value.Equals(productName, StringComparison.OrdinalIgnoreCase)
-                                && new Version(oN.Attributes["Version"].Value) > installedVer)
+                                && new Version(oN.Attributes["Version"].Value).CompareTo(installedVer) > 0)
                             {
                                 string szFixpackB = "Fixpack-B.zip";
                                 string szFixpackD = "Fixpack-D.zip";

@@ -123,7 +123,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string m_szClass;
 
@@ -140,12 +140,17 @@ namespace System.Management
         {
             return new ManagementObjectCollection(this.m_szClass);
         }
+
+        // nothing to release: the answers are read from files at once
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>
     /// The single instance of a class on this machine
     /// </summary>
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly ManagementObject[] m_aObjects;
 
@@ -159,6 +164,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return this.m_aObjects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -1669,14 +1669,7 @@ namespace SolneRen
 
         public void SetStatus(string sStatus)
         {
-            RegistryKey rksALU = Registry.CurrentUser.CreateSubKey(this.REG_ALU);
-            rksALU.SetValue(KEY_PRESTATUS, this._CurrentStatus);
-            rksALU.SetValue(KEY_CURRENTSTATUS, sStatus);
-            rksALU.Close();
-            this._PreStatus = this._CurrentStatus;
-            this._CurrentStatus = sStatus;
-            
-            return;
+            this.SetStatus(sStatus, this._CurrentStatus);
         }
 
         public void SetStatus(string sStatus, string sPreStatus)

@@ -41,7 +41,6 @@ namespace SolneRen
         private static string BuildUrl()
         {
             oConfig.LoadConfig(BrandName.ALRIRIO);
-            string szRet = "";
 
             // New server URL - from 1.9.0.3
             string url = "";
@@ -60,8 +59,7 @@ namespace SolneRen
                 oConfig.GetOSCode(),
                 oConfig.sCulture_T);
 
-            szRet = szCompleteURL;
-            return szRet;
+            return szCompleteURL;
         }
 
         /******************************************************************************
@@ -87,7 +85,6 @@ namespace SolneRen
         private static string BuildUrlByMSN(string _modelName, string _osSKU, string _lang)
         {
             oConfig.LoadConfig(BrandName.ALRIRIO);
-            string szRet = "";
 
             // New server URL - from 1.9.0.3
             string url = "";
@@ -106,8 +103,7 @@ namespace SolneRen
                 _osSKU,
                 _lang);
 
-            szRet = szCompleteURL;
-            return szRet;
+            return szCompleteURL;
         }
 
         /******************************************************************************
@@ -186,9 +182,8 @@ namespace SolneRen
                 _szCurrentVersion = "ALU_" + _szCurrentVersion;
             }
             Random r = new Random();
-            int otmp = Convert.ToInt32(0xFFFF);
-            string r1 = string.Format("{0:X4}", r.Next(otmp));
-            string r2 = string.Format("{0:X4}", r.Next(otmp));
+            string r1 = string.Format("{0:X4}", r.Next(0xFFFF));
+            string r2 = string.Format("{0:X4}", r.Next(0xFFFF));
             string r1r2 = r1 + r2;
 
             byte[] bSha1 = Common.GetStringSHA1HashCode(_szCurrentVersion + "_1" + r1r2 + "*ALU");
@@ -197,10 +192,7 @@ namespace SolneRen
             {
                 tmp5 += string.Format("{0:X2}", bSha1[x]);
             }
-            string szRet = string.Empty;
-            szRet = _szCurrentVersion + "_1" + r1r2 + tmp5;
-            
-            return szRet;
+            return _szCurrentVersion + "_1" + r1r2 + tmp5;
         }
 
         /******************************************************************************
@@ -226,9 +218,8 @@ namespace SolneRen
         {
             string szRet = string.Empty;
             Random r = new Random();
-            int otmp = Convert.ToInt32(0xFFFF);
-            string r1 = string.Format("{0:X4}", r.Next(otmp));
-            string r2 = string.Format("{0:X4}", r.Next(otmp));
+            string r1 = string.Format("{0:X4}", r.Next(0xFFFF));
+            string r2 = string.Format("{0:X4}", r.Next(0xFFFF));
             string rtmp = r1 + r2;
             rtmp = rtmp.Substring(1);
             byte[] bSha1 = Common.GetStringSHA1HashCode("1" + _szXmlFileHash + rtmp + _szSN + "1");
@@ -262,9 +253,7 @@ namespace SolneRen
         ******************************************************************************/
         public static string GetXmlData(out string _szErrorMsg)
         {
-            string szReturn;
-            szReturn = GetUpdateXml(BuildUrl(), BuildAlririoStr(oConfig.sSerialNo), oConfig.sSerialNo, out _szErrorMsg);
-            return szReturn;
+            return GetUpdateXml(BuildUrl(), BuildAlririoStr(oConfig.sSerialNo), oConfig.sSerialNo, out _szErrorMsg);
         }
 
         /******************************************************************************
@@ -290,11 +279,7 @@ namespace SolneRen
         ******************************************************************************/
         public static string GetXmlDataByModelSkuLang(string _modelName, string _osSKU, string _lang, out string _errorMsg)
         {
-            string szReturn;
-            
-            szReturn = GetUpdateXml(BuildUrlByMSN(_modelName, _osSKU, _lang), BuildAlririoStr(oConfig.sSerialNo), oConfig.sSerialNo, out _errorMsg);
-            
-            return szReturn;
+            return GetUpdateXml(BuildUrlByMSN(_modelName, _osSKU, _lang), BuildAlririoStr(oConfig.sSerialNo), oConfig.sSerialNo, out _errorMsg);
         }
 
 
@@ -356,7 +341,6 @@ namespace SolneRen
             string szSN = oConfig.sSerialNo;
             Uri u = new Uri(_szUrl);
             HttpWebRequest hWReq = (HttpWebRequest)WebRequest.Create(u);
-            string szRet = string.Empty;
             _szErrMsg = string.Empty;
 
             // Set User Agent header
@@ -366,7 +350,7 @@ namespace SolneRen
             // Set SN
             hWReq.Headers.Set("SN", szSN);
             // Set RT (Request Type)
-            hWReq.Headers.Set("RT", "1");
+            hWReq.Headers.Set("RT", AlririoHTTP.szClientVersion);
             hWReq.KeepAlive = true;
             // Set Pragma: no-cache
             hWReq.Headers.Set("Pragma", "no-cache");
@@ -395,14 +379,14 @@ namespace SolneRen
             {
                 if(HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = e.Message.ToString() + "\r\n";
+                _szErrMsg = e.Message + "\r\n";
                 return -1;
             }
             catch (NotSupportedException e)
             {
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = e.Message.ToString() + "\r\n";
+                _szErrMsg = e.Message + "\r\n";
                 return -1;
             }
             catch (WebException e)
@@ -410,14 +394,13 @@ namespace SolneRen
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
-                _szErrMsg = e.Message.ToString() + "\r\n";
+                _szErrMsg = e.Message + "\r\n";
                 _szErrMsg += "Status = " + e.Status.ToString();
                 return -1;
             }
 
             int iStatus = (int)HttpWResponse.StatusCode;
             if (iStatus == 200) {
-                string szTmp = string.Empty;
                 if (HttpWResponse.Headers.Get("ALURC") != null) {
                     if (HttpWResponse.Headers["ALURC"] == "0") {
                         _szErrMsg = "0";
@@ -495,7 +478,7 @@ namespace SolneRen
                 HttpWResponse.Close();
                 HttpWResponse = null;
 
-                _szErrMsg = ("503 Fail to connect to server.");
+                _szErrMsg = "503 Fail to connect to server.";
                 return szRet;
             }
             
@@ -507,14 +490,14 @@ namespace SolneRen
             {
                 if(HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = ("503 " + e.Message.ToString() + "\r\n");
+                _szErrMsg = "503 " + e.Message + "\r\n";
                 return szRet;
             }
             catch (NotSupportedException e)
             {
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = ("503 " + e.Message.ToString() + "\r\n");
+                _szErrMsg = "503 " + e.Message + "\r\n";
                 return szRet;
             }
             catch (WebException e)
@@ -522,15 +505,14 @@ namespace SolneRen
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
-                _szErrMsg = e.Message.ToString() + "\r\n";
-                _szErrMsg = ("503 " + _szErrMsg + "Status = " + e.Status.ToString());
+                _szErrMsg = e.Message + "\r\n";
+                _szErrMsg = "503 " + _szErrMsg + "Status = " + e.Status.ToString();
                 return szRet;
             }
 
             int iStatus = (int)HttpWResponse.StatusCode;
             if (iStatus == 200)
             {
-                string szTmp = string.Empty;
                 if (HttpWResponse.Headers.Get("ALURC") != null)
                 {
                     if (HttpWResponse.Headers["ALURC"] == "0" || HttpWResponse.Headers["ALURC"] == "2")
@@ -576,7 +558,7 @@ namespace SolneRen
                             {
                                 HttpWResponse.Close();
                                 HttpWResponse = null;
-                                _szErrMsg = ex.Message.ToString() + "\r\n";
+                                _szErrMsg = ex.Message + "\r\n";
                                 return szRet;
                             }
 

@@ -622,8 +622,7 @@ namespace SolneRen
             {
                 for (int i = 0; i < sArray.Length; i++)
                 {
-                    int num2 = Convert.ToInt32(sArray[i]);
-                    sArray2[i] = num2.ToString();
+                    sArray2[i] = Convert.ToInt32(sArray[i]).ToString();
                 }
             }
             catch (Exception)
@@ -680,8 +679,7 @@ namespace SolneRen
             {
                 for (int i = 0; i < tmp.Count; i++)
                 {
-                    int num2 = Convert.ToInt32(tmp[i]);
-                    sArray2[i] = num2.ToString();
+                    sArray2[i] = Convert.ToInt32(tmp[i]).ToString();
                 }
             }
             catch (Exception)
@@ -910,7 +908,7 @@ namespace SolneRen
 
                 if (((HttpWebResponse)resp).StatusDescription == "OK")
                 {
-                    tmpResult = (DateTime.Now).Subtract(dStart);
+                    tmpResult = DateTime.Now.Subtract(dStart);
                     dWebTime = tmpResult.TotalSeconds;
                 }
                 else

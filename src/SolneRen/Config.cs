@@ -485,7 +485,7 @@ namespace SolneRen
                     finally
                     {
                         if (sw != null)
-                            ((IDisposable)sw).Dispose();
+                            sw.Dispose();
                     }
 
                     //refetch and rewrite file security
@@ -500,7 +500,7 @@ namespace SolneRen
                         foreach (FileSystemAccessRule fileSystemAccessRule in authorizationRuleCl)
                         {
                             fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
-                                                                        fileSystemAccessRule.IdentityReference.Value.ToString(),
+                                                                        fileSystemAccessRule.IdentityReference.Value,
                                                                         FileSystemRights.FullControl,
                                                                         AccessControlType.Allow));
                         }
@@ -1114,8 +1114,7 @@ namespace SolneRen
         // 64-bit program
         void GetLocalUninstall64()
         {
-            RegistryKey rootKey = null;
-            rootKey = Registry.LocalMachine.OpenSubKey(UNINSTALL64);
+            RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(UNINSTALL64);
 
             if (rootKey == null)
                 return;
@@ -1292,7 +1291,7 @@ namespace SolneRen
                     foreach (FileSystemAccessRule fileSystemAccessRule in authorizationRuleCl)
                     {
                         fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
-                            fileSystemAccessRule.IdentityReference.Value.ToString(),
+                            fileSystemAccessRule.IdentityReference.Value,
                             FileSystemRights.FullControl,
                             AccessControlType.Allow));
                     }

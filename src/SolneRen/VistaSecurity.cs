@@ -174,8 +174,7 @@ namespace SolneRen
         {
           WindowsPrincipal principal = new WindowsPrincipal(identity);
           uint dwLength = 0;
-          bool ret = false;
-          ret = GetTokenInformation(
+          bool ret = GetTokenInformation(
                      identity.Token,
                      TOKEN_INFORMATION_CLASS.TokenGroup,
                      IntPtr.Zero,
@@ -265,7 +264,7 @@ namespace SolneRen
       startInfo.Verb = "runas";
       try
       {
-        Process p = Process.Start(startInfo);
+        Process.Start(startInfo);
       }
       catch (Exception error)
       {

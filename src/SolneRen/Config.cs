@@ -386,19 +386,19 @@ namespace SolneRen
             manClass = new ManagementClass(wmiLoc + ":Win32_BIOS");
             col = manClass.GetInstances();
             {
-                string  string1 = String.Empty;
+                string sBIOSVer = String.Empty;
                 try 
                 { 
                     foreach (ManagementObject mb in col)
                     {
-                        string1 = mb.Properties["SMBIOSBIOSVersion"].Value.ToString();
+                        sBIOSVer = mb.Properties["SMBIOSBIOSVersion"].Value.ToString();
                         this.sSerialNo = mb.Properties["SerialNumber"].Value.ToString();
                     }
                 }
                 catch 
                 {
                     this.sSerialNo = String.Empty;
-                    string1 = "v1.0.0";
+                    sBIOSVer = "v1.0.0";
                 }
 
                 this.sSerialNo = this.sSerialNo.Trim();
@@ -406,9 +406,9 @@ namespace SolneRen
                 {
                     this.sSerialNo = "AlririoLiveUpdateFakeSNHAHA";
                 }
-                if (string1.Length > 1)
+                if (sBIOSVer.Length > 1)
                 {
-                    string1 = string1.Substring(1);
+                    sBIOSVer = sBIOSVer.Substring(1);
                 }
                 
 
@@ -515,13 +515,13 @@ namespace SolneRen
                 _GetSupportedLangID();
                 GetALUServers();
 
-                string sIniPath_ = Path.Combine(this.sAlririoHttpServer, string.Format("{0}/{1}",   this.sCulture_T, this.sSystemModel.Trim()));
-                this.sDriverXML = string.Format("{0}/{1}_{2}_{3}.xml", sIniPath_,
+                string sServerInfoDir = Path.Combine(this.sAlririoHttpServer, string.Format("{0}/{1}",   this.sCulture_T, this.sSystemModel.Trim()));
+                this.sDriverXML = string.Format("{0}/{1}_{2}_{3}.xml", sServerInfoDir,
                                                                 sSystemModel.Trim(), 
                                                                 GetOSCode(),
                                                                 sCulture_T);
  
-                this.sBIOSVersion = string1;
+                this.sBIOSVersion = sBIOSVer;
                 this.sCurrentUser = WindowsIdentity.GetCurrent().Name;
 
                 GetExcludeClass();
@@ -605,15 +605,15 @@ namespace SolneRen
             manClass = new ManagementClass(wmiLoc + ":Win32_BIOS");
             col = manClass.GetInstances();
             {
-                string string1 = String.Empty;
+                string sBIOSVer = String.Empty;
                 foreach (ManagementObject mb in col)
                 {
 
                     this.sSerialNo = mb.Properties["SerialNumber"].Value.ToString();
-                    string1 = mb.Properties["SMBIOSBIOSVersion"].Value.ToString();
+                    sBIOSVer = mb.Properties["SMBIOSBIOSVersion"].Value.ToString();
                 }
 
-                string1 = string1.Substring(1);
+                sBIOSVer = sBIOSVer.Substring(1);
 
                 //Get OS
                 manClass = new ManagementClass(wmiLoc + ":Win32_OperatingSystem");
@@ -673,13 +673,13 @@ namespace SolneRen
                 _GetSupportedLangID();
                 GetALUServers();
 
-                string sIniPath_ = Path.Combine(this.sAlririoHttpServer, string.Format("{0}/{1}",   this.sCulture_T, this.sSystemModel.Trim()));
-                this.sDriverXML = string.Format("{0}/{1}_{2}_{3}.xml", sIniPath_,
+                string sServerInfoDir = Path.Combine(this.sAlririoHttpServer, string.Format("{0}/{1}",   this.sCulture_T, this.sSystemModel.Trim()));
+                this.sDriverXML = string.Format("{0}/{1}_{2}_{3}.xml", sServerInfoDir,
                                                                 sSystemModel.Trim(), 
                                                                 GetOSCode(),
                                                                 sCulture_T);
                 
-                this.sBIOSVersion = string1;
+                this.sBIOSVersion = sBIOSVer;
                 this.sCurrentUser = WindowsIdentity.GetCurrent().Name;
 
                 GetExcludeClass();
@@ -1250,13 +1250,13 @@ namespace SolneRen
 
             for (int i = 0; i < g_al_HistoryRecords.Count; i++)
             {
-                string[] saDummy =
+                string[] saRecord =
                     ((HistoryRec)g_al_HistoryRecords[i]).m_saNodeInfo;
 
-                if (_saItemToFind[0] == saDummy[0]
-                    && _saItemToFind[2] == saDummy[2])
+                if (_saItemToFind[0] == saRecord[0]
+                    && _saItemToFind[2] == saRecord[2])
                 {
-                    rtn = saDummy;
+                    rtn = saRecord;
                 }
             }
 

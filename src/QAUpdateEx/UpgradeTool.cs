@@ -211,10 +211,10 @@ namespace QAUpdateEx
                 {
                     try
                     {
-                        string destinationFolder = ((this.g_SzZipDstB + @"\") + @"BUnzip") + @"\";
+                        string destinationFolder = this.g_SzZipDstB + @"\" + @"BUnzip" + @"\";
                         string updateFile = Program.WorkingFolder + "\\" + Program.UpgradeXMLname;
                         Program.ReadXml(destinationFolder + Program.FixPackInfoXMLname, updateFile, Program.Checklog);
-                        strFolder += ("\\" + Program.InstallerName);
+                        strFolder += "\\" + Program.InstallerName;
                         WritePrivateProfileString(Program.ServerModel, "InstallPath", strFolder, Program.ToDoListFullPath);
                         if (Program.Checklog)
                         {
@@ -288,7 +288,7 @@ namespace QAUpdateEx
             int iRet = LiveUpdate.DownloadLiveUpdate(this.g_SzFixpackB, this.g_SzZipDstB);
             string folder = LiveUpdate.CurrentFixpackPath;
 
-            folder += ("\\" + Program.InstallerName);
+            folder += "\\" + Program.InstallerName;
             if (iRet == (int)DownloadResult.Finish)
             {
                 if (folder != string.Empty)
@@ -428,7 +428,7 @@ namespace QAUpdateEx
             }
         }
 
-        private IntPtr g_Hwnd = (IntPtr)0;
+        private IntPtr g_Hwnd = IntPtr.Zero;
         private IntPtr MessageProc(IntPtr hwnd, Int32 msg, IntPtr wParam, IntPtr lParam, ref Boolean handled)
         {
             switch (msg)
@@ -595,11 +595,9 @@ namespace QAUpdateEx
             {
                 Directory.CreateDirectory(extractpath);
             }
-            int iRet = -1;
+            int iRet = DownloadItem(uri, fullFilePath, "");
 
-            iRet = DownloadItem(uri, fullFilePath, "");
-
-            if (iRet == 0)
+            if (iRet == (int)DownloadResult.Finish)
             {
                 try
                 {
@@ -644,7 +642,6 @@ namespace QAUpdateEx
         private static string CurrentJobDisplayName = string.Empty;
         public static void ToDo(BitsAction action)
         {
-            BitsManager manager = new BitsManager();
             BitsJob[] jobLst = EnumerateJobs();
             if (jobLst != null)
             {

@@ -499,12 +499,12 @@ namespace QAUpdateEx
             Gdurl = AlririoHTTP.GetGDUrl();
 
             string strKeyPath = string.Empty;
-            string responeXmlData1 = string.Empty;
-            string responeXmlData2 = AlririoHTTP.GetXmlDataByModelSkuLang(productName, osSKU, langName, out responeXmlData1);
-            if (responeXmlData1.Equals(""))
+            string szErrorMsg = string.Empty;
+            string szServerInfoXml = AlririoHTTP.GetXmlDataByModelSkuLang(productName, osSKU, langName, out szErrorMsg);
+            if (szErrorMsg.Equals(""))
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(responeXmlData2);
+                xmlDoc.LoadXml(szServerInfoXml);
                 foreach (XmlNode oNode in xmlDoc.DocumentElement.ChildNodes)
                 {
                     if (oNode.Name.Equals("Application", StringComparison.OrdinalIgnoreCase))
@@ -538,7 +538,7 @@ namespace QAUpdateEx
             }
             else
             {
-                throw new Exception(responeXmlData1);
+                throw new Exception(szErrorMsg);
             }
             return oSetFixPath;
         }

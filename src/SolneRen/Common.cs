@@ -781,20 +781,20 @@ namespace SolneRen
 
             try
             {
-                RegistryKey rkey_a = Registry.LocalMachine.OpenSubKey(szaWOW64RegPath);
-                RegistryKey rkey_aa = Registry.LocalMachine.OpenSubKey(szaRegPath);
-                if (rkey_a != null) 
+                RegistryKey rkeyWOW64 = Registry.LocalMachine.OpenSubKey(szaWOW64RegPath);
+                RegistryKey rkeyNative = Registry.LocalMachine.OpenSubKey(szaRegPath);
+                if (rkeyWOW64 != null) 
                 {
-                    strRet = rkey_a.GetValue("DisplayVersion") as string;
+                    strRet = rkeyWOW64.GetValue("DisplayVersion") as string;
                 }
                 else 
                 {
-                    strRet = rkey_aa.GetValue("DisplayVersion") as string;
+                    strRet = rkeyNative.GetValue("DisplayVersion") as string;
                 }
-                if (rkey_a != null)
-                    rkey_a.Close();
-                if (rkey_aa != null)
-                    rkey_aa.Close();
+                if (rkeyWOW64 != null)
+                    rkeyWOW64.Close();
+                if (rkeyNative != null)
+                    rkeyNative.Close();
             }
             catch (Exception)
             {

@@ -211,7 +211,7 @@ namespace QAUpdateEx
                 {
                     try
                     {
-                        string destinationFolder = this.g_SzZipDstB + @"\" + @"BUnzip" + @"\";
+                        string destinationFolder = this.g_SzZipDstB + @"\BUnzip\";
                         string updateFile = Program.WorkingFolder + "\\" + Program.UpgradeXMLname;
                         Program.ReadXml(destinationFolder + Program.FixPackInfoXMLname, updateFile, Program.Checklog);
                         strFolder += "\\" + Program.InstallerName;
